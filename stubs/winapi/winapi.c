@@ -33,7 +33,6 @@ extern void *mono_class_get_method_from_name(void *klass, const char *name, int 
 extern MonoObject *mono_runtime_invoke(void *method, void *obj, void **params, MonoObject **exc);
 extern void *mono_string_new(void *domain, const char *text);
 extern void *mono_object_unbox(MonoObject *obj);
-extern uint32_t mono_gchandle_new(MonoObject *obj, int pinned);
 
 #define INVALID_HANDLE_VALUE ((intptr_t)-1)
 #define ERROR_FILE_NOT_FOUND 2
@@ -92,27 +91,33 @@ int IsWow64Process(void *process, int *wow64)
 	return 1;
 }
 
-/* A descriptor opened by Mono's File.Open on /dev/null, with fd put in its place. */
+/* A descriptor opened by Mono's File.Open on /dev/null, with fd put in its place. The stream's
+ * handle is then marked invalid, so that neither it nor its finalizer closes the descriptor. */
 static intptr_t mono_handle_for(int fd)
 {
-	void *file = mono_class_from_name(mono_get_corlib(), "System.IO", "File");
-	void *open = mono_class_get_method_from_name(file, "Open", 4);
-	void *fs_class = mono_class_from_name(mono_get_corlib(), "System.IO", "FileStream");
-	void *get_handle = mono_class_get_method_from_name(fs_class, "get_Handle", 0);
+	void *corlib = mono_get_corlib();
+	void *open = mono_class_get_method_from_name(mono_class_from_name(corlib, "System.IO", "File"), "Open", 4);
+	void *get_safe_handle = mono_class_get_method_from_name(
+		mono_class_from_name(corlib, "System.IO", "FileStream"), "get_SafeFileHandle", 0);
+	void *safe_handle = mono_class_from_name(corlib, "System.Runtime.InteropServices", "SafeHandle");
+	void *get_handle = mono_class_get_method_from_name(safe_handle, "DangerousGetHandle", 0);
+	void *set_invalid = mono_class_get_method_from_name(safe_handle, "SetHandleAsInvalid", 0);
 	int mode = 3 /* FileMode.Open */, access = 3 /* FileAccess.ReadWrite */, share = 3 /* FileShare.ReadWrite */;
 	void *args[] = { mono_string_new(mono_domain_get(), "/dev/null"), &mode, &access, &share };
-	MonoObject *exc = NULL, *stream, *handle;
+	MonoObject *exc = NULL, *stream, *handle, *value;
 
 	stream = mono_runtime_invoke(open, NULL, args, &exc);
 	if (exc || !stream)
 		return INVALID_HANDLE_VALUE;
-	/* The stream is kept for good, so that no finalizer closes the descriptor it opened. */
-	mono_gchandle_new(stream, 0);
-	handle = mono_runtime_invoke(get_handle, stream, NULL, &exc);
+	handle = mono_runtime_invoke(get_safe_handle, stream, NULL, &exc);
 	if (exc || !handle)
 		return INVALID_HANDLE_VALUE;
-	intptr_t h = *(intptr_t *)mono_object_unbox(handle);
-	if (dup2(fd, (int)h) < 0)
+	value = mono_runtime_invoke(get_handle, handle, NULL, &exc);
+	if (exc || !value)
+		return INVALID_HANDLE_VALUE;
+	intptr_t h = *(intptr_t *)mono_object_unbox(value);
+	mono_runtime_invoke(set_invalid, handle, NULL, &exc);
+	if (exc || dup2(fd, (int)h) < 0)
 		return INVALID_HANDLE_VALUE;
 	close(fd);
 	return h;
