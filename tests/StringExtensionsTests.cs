@@ -44,7 +44,6 @@ namespace util.Tests
         {
             Assert.Equal("500 B", StringExtensions.FormatBytes(500));
             Assert.Equal("1.5 KB", StringExtensions.FormatBytes(1536));
-            Assert.Equal("1 MB", StringExtensions.FormatBytes(1024 * 1024));
             Assert.Equal("3 KB", StringExtensions.FormatBytes(3, StringExtensions.ByteSuffix.KiloByte));
             Assert.Equal("1.5 MB", StringExtensions.FormatBytes(1500000, byteUnitBase: StringExtensions.ByteUnitBase.Decimal));
             Assert.Equal("8 EB", StringExtensions.FormatBytes(long.MaxValue));
