@@ -138,11 +138,17 @@ static ino_t inode_of(intptr_t fd)
 	return fstat((int)fd, &st) == 0 ? st.st_ino : 0;
 }
 
+/* Whether the entry's server end is still open (its descriptor may since stand for another file). */
+static int server_open(const struct pipe_entry *p)
+{
+	return inode_of(p->server) == p->server_ino;
+}
+
 /* The entry of a name whose server end is still open. */
 static struct pipe_entry *served(const char *name)
 {
 	for (struct pipe_entry *p = pipes; p; p = p->next)
-		if (strcmp(p->name, name) == 0 && inode_of(p->server) == p->server_ino)
+		if (strcmp(p->name, name) == 0 && server_open(p))
 			return p;
 	return NULL;
 }
@@ -197,7 +203,7 @@ intptr_t CreateFile(const char *name, unsigned access, unsigned share, void *sec
 int ConnectNamedPipe(intptr_t server, void *overlapped)
 {
 	for (struct pipe_entry *p = pipes; p; p = p->next)
-		if (p->server == server && inode_of(server) == p->server_ino) {
+		if (p->server == server && server_open(p)) {
 			if (p->far_end < 0)
 				return 1;
 			errno = ERROR_PIPE_LISTENING;
