@@ -54,8 +54,8 @@ namespace util
 		public static (pipe server, pipe client) create_pair(string name, uint inputBufferSize, uint outputBufferSize)
 		{
 			// Both ends get the same name, for example "x_0", before the counter is bumped.
-			pipe pipeSrv = new pipe(string.Format("{0}_{1}", name, _count), pipe_type.Server, blocking_mode_t.NoWait, inputBufferSize, outputBufferSize);
-			pipe pipeCln = new pipe(string.Format("{0}_{1}", name, _count), pipe_type.Client, blocking_mode_t.NoWait, inputBufferSize, outputBufferSize);
+			pipe pipeSrv = new pipe(string.Format("{0}_{1}", name, _count), pipe_type.Server, blocking_mode_t.Blocking, inputBufferSize, outputBufferSize);
+			pipe pipeCln = new pipe(string.Format("{0}_{1}", name, _count), pipe_type.Client, blocking_mode_t.Blocking, inputBufferSize, outputBufferSize);
 			_count++;
             // The server must be created before the client, because the client opens with
             // OPEN_EXISTING.

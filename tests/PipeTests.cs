@@ -1,5 +1,7 @@
 using System;
 using System.ComponentModel;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace util.Tests
@@ -7,12 +9,15 @@ namespace util.Tests
     public class PipeTests
     {
         [Fact]
-        public void PairCarriesLinesBothWaysUntilAnEndCloses()
+        public async Task PairCarriesLinesBothWaysUntilAnEndCloses()
         {
             var (server, client) = pipe.create_pair("test", 4096, 4096);
             using (client)
             {
                 server.wait_for_conn();
+                var first = Task.Run(() => { Thread.Sleep(200); client.send("first"); });
+                Assert.Equal("first", server.recv());
+                await first;
                 server.send("hello");
                 Assert.Equal("hello", client.recv());
                 client.send("back");
