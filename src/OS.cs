@@ -92,9 +92,9 @@ namespace util
 		/// </summary>
 		public static string GetActiveUser()
 		{
-			string randtext  = @"SELECT * FROM Win32_ComputerSystem";
+			string query = @"SELECT * FROM Win32_ComputerSystem";
 			string result = "Unknown";
-			WMI.Query(randtext, (item) => {
+			WMI.Query(query, (item) => {
 				object oUserName = item["UserName"];
 				if(oUserName != null)
 				{
@@ -119,10 +119,10 @@ namespace util
 
 		private static string get_version_with_wmi()
 		{
-			string randtext = @"SELECT Version FROM Win32_OperatingSystem";
+			string query = @"SELECT Version FROM Win32_OperatingSystem";
 
 			string version = null;
-			WMI.Query(randtext, (item) => {
+			WMI.Query(query, (item) => {
 				object oVersion = item["Version"];
 				if (oVersion != null)
 				{
