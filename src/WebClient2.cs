@@ -60,7 +60,7 @@ namespace util
             if (LocalIP != null) {
                 // Port 0 lets the OS choose the local port.
                 ip_ep = new IPEndPoint(LocalIP, 0);
-                ((HttpWebRequest)request).ServicePoint.BindIPEndPointDelegate = (sp, ip_ep, retries) => {
+                r.ServicePoint.BindIPEndPointDelegate = (sp, remote_ep, retries) => {
                     // Stops after five bind attempts, and returning null then makes the connection
                     // fail.
                     if (retries >= 5)
