@@ -65,13 +65,13 @@ namespace util {
 
       // Scales the input up to bytes first. For example, 3 with KiloByte and Binary gives 3 *
       // 1024^1 = 3072.
-      bytes *= (long) System.Math.Pow((double) unit, (double) inputBase);
+      bytes *= (long) System.Math.Pow(unit, (double) inputBase);
       double readable = bytes;
       int i = 0;
       // Each step divides by the base and moves to the next suffix. Binary 1536 gives readable 1.5
       // and suffix KB.
       for (; i < Suffix.Length && bytes >= unit; i++, bytes /= unit) {
-          readable = ((double) bytes / (double) unit);
+          readable = (double) bytes / unit;
       }
       return $"{readable:0.##} {Suffix[i]}";
     }
